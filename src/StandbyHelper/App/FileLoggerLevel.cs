@@ -1,0 +1,13 @@
+namespace zaltania.StandbyHelper.App
+{
+    /// <summary>
+    /// None turns logging off: no writer thread starts and Log enqueues nothing.
+    /// </summary>
+    public enum FileLoggerLevel
+    {
+        None = 0,
+        Error = 1,
+        Important = 2,
+        Verbose = 4
+    }
+}

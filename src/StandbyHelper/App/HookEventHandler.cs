@@ -1,0 +1,10 @@
+using System;
+using System.Windows.Forms;
+
+namespace zaltania.StandbyHelper.App
+{
+    /// <summary>
+    /// Same shape as EventHandler: any method taking (object, EventArgs) can subscribe.
+    /// </summary>
+    public delegate void HookEventHandler(object sender, EventArgs e);
+}
