@@ -8,6 +8,7 @@ namespace zaltania.StandbyHelper.App
         None = 0,
         Error = 1,
         Important = 2,
+        Normal = 3,
         Verbose = 4
     }
 }
