@@ -10,6 +10,18 @@ namespace zaltania.StandbyHelper.App.Properties
     /// </summary>
     public sealed class Settings : ApplicationSettingsBase
     {
+        /// <summary>
+        /// Each value is set again before saving: Mono writes a value left at its default as empty,
+        /// which reads back as "" for a string.
+        /// </summary>
+        public override void Save()
+        {
+            foreach (SettingsProperty property in Properties)
+                this[property.Name] = this[property.Name];
+
+            base.Save();
+        }
+
         [UserScopedSetting, DefaultSettingValue("True")]
         public bool NeedsUpdate
         {
