@@ -257,7 +257,9 @@ namespace zaltania.StandbyHelper.App
             // 
             this.resetToolStripMenuItem.Name = "resetToolStripMenuItem";
             this.resetToolStripMenuItem.Size = new System.Drawing.Size(110, 22);
+            this.resetToolStripMenuItem.Tag = "0";
             this.resetToolStripMenuItem.Text = "Reset";
+            this.resetToolStripMenuItem.Click += new System.EventHandler(this.minToolStripMenuItem_Click);
             // 
             // closeToolStripMenuItem
             // 
@@ -1384,7 +1386,10 @@ namespace zaltania.StandbyHelper.App
             {
                 NativeMethods.RegisterHotKey(this, (Keys)_mySett.ResetDisplayKey, (KeyModifier)_mySett.ResetKeyModifier, (int)HotKeyType.ResetDisplay);
                 keyIds.Add(HotKeyType.ResetDisplay);
+            }
 
+            if (_mySett.DetectDisplayKey > 0)
+            {
                 NativeMethods.RegisterHotKey(this, (Keys)_mySett.DetectDisplayKey, (KeyModifier)_mySett.DetectDisplayModifier, (int)HotKeyType.DetectDisplay);
                 keyIds.Add(HotKeyType.DetectDisplay);
             }
