@@ -37,6 +37,7 @@ namespace zaltania.StandbyHelper
 
         public static IntPtr SendMessage(IntPtr hWnd, WM msg, SystemMenuCommands wParam, IntPtr lParam)
         {
+            FileLogger.Log(FileLoggerLevel.Verbose, "SendMessage {0} {1} {2}", msg, wParam, lParam);
             return SendMessage(hWnd, (uint)msg, (IntPtr)(int)wParam, lParam);
         }
 

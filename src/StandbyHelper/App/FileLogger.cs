@@ -67,16 +67,16 @@ namespace zaltania.StandbyHelper.App
 
             if (_logLevel != FileLoggerLevel.None)
             {
-                _logWriter = new Thread(ProcessQueue);
-                // Background thread, so it never keeps the process alive on exit.
-                _logWriter.IsBackground = true;
-                _logWriter.Start();
                 using (Process process = Process.GetCurrentProcess())
                 {
                     // Process id in the name keeps concurrent instances apart, e.g. id 1234 writes
                     // <ProcessName>_1234.log.
                     _logName = string.Format("{0}_{1}.log", process.ProcessName, process.Id);
                 }
+                _logWriter = new Thread(ProcessQueue);
+                // Background thread, so it never keeps the process alive on exit.
+                _logWriter.IsBackground = true;
+                _logWriter.Start();
             }
         }
 
