@@ -10,7 +10,7 @@ namespace zaltania.StandbyHelper
     /// display turning off and on, and DisplayChange is raised at each change. Dispose unregisters
     /// and destroys the window.
     /// </summary>
-    public class DisplayPowerState : NativeWindow, IDisposable
+    public class DisplayPowerState : HiddenWindow
     {
         private const int PBT_POWERSETTINGCHANGE = 0x8013;
         private const int DEVICE_NOTIFY_WINDOW_HANDLE = 0;
@@ -23,10 +23,6 @@ namespace zaltania.StandbyHelper
 
         public DisplayPowerState()
         {
-            CreateParams window = new CreateParams();
-            window.Caption = GetType().Name;
-            CreateHandle(window);
-
             try
             {
                 Guid powerSetting = GUID_MONITOR_POWER_ON;
@@ -63,7 +59,7 @@ namespace zaltania.StandbyHelper
             base.WndProc(ref m);
         }
 
-        public void Dispose()
+        public override void Dispose()
         {
             if (_notification != IntPtr.Zero)
             {
@@ -71,16 +67,7 @@ namespace zaltania.StandbyHelper
                 _notification = IntPtr.Zero;
             }
 
-            try
-            {
-                DestroyHandle();
-            }
-            catch (InvalidCastException)
-            {
-                // Mono's WinForms destroys only the windows of controls: this one is let go, and
-                // ends with the process.
-                ReleaseHandle();
-            }
+            base.Dispose();
         }
 
         [StructLayout(LayoutKind.Sequential, Pack = 4)]

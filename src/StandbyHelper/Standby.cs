@@ -31,7 +31,7 @@ namespace zaltania.StandbyHelper
     /// A hidden top-level window that hears Windows' power broadcasts and raises the handler when the
     /// machine suspends or resumes. Dispose destroys the window.
     /// </summary>
-    public class Standby : NativeWindow, IDisposable
+    public class Standby : HiddenWindow
     {
         private const int PBT_APMSUSPEND = 0x0004;
         private const int PBT_APMRESUMESUSPEND = 0x0007;
@@ -42,9 +42,6 @@ namespace zaltania.StandbyHelper
         public Standby(StandbyEventHandler handler)
         {
             _handler = handler;
-            CreateParams window = new CreateParams();
-            window.Caption = GetType().Name;
-            CreateHandle(window);
         }
 
         protected override void WndProc(ref Message m)
@@ -66,20 +63,6 @@ namespace zaltania.StandbyHelper
             }
 
             base.WndProc(ref m);
-        }
-
-        public void Dispose()
-        {
-            try
-            {
-                DestroyHandle();
-            }
-            catch (InvalidCastException)
-            {
-                // Mono's WinForms destroys only the windows of controls: this one is let go, and
-                // ends with the process.
-                ReleaseHandle();
-            }
         }
     }
 }
