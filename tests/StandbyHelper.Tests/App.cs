@@ -217,6 +217,7 @@ namespace StandbyHelper.Tests
         /// </summary>
         protected static string ResumeScript(string name)
         {
+            Directory.CreateDirectory(Temp);
             string path = Path.Combine(Temp, name);
             File.WriteAllText(path, "#!/bin/sh\necho " + name + " \"$@\" >> " + Path.Combine(Temp, "resumed") + "\n");
             using (Process chmod = Process.Start("chmod", "+x " + path))

@@ -148,6 +148,24 @@ namespace StandbyHelper.Tests
         }
 
         [Fact]
+        public void Close_closes_the_form_and_releases_each_registered_hotkey()
+        {
+            int mark = Log().Length;
+            Start(s =>
+            {
+                s.ResetDisplayKey = (int)Keys.F9;
+                s.DetectDisplayKey = (int)Keys.F10;
+            });
+            Field<ToolStripMenuItem>("closeToolStripMenuItem").PerformClick();
+
+            Assert.True(Form.IsDisposed);
+            Assert.Empty(HotKeys());
+            // Under Mono each release fails and is logged.
+            Assert.Contains("UnregisterHotKey Id: 1 ", Log(mark));
+            Assert.Contains("UnregisterHotKey Id: 3 ", Log(mark));
+        }
+
+        [Fact]
         public void Each_display_hotkey_is_registered_under_its_own_key()
         {
             Start(s => s.DetectDisplayKey = (int)Keys.F10);

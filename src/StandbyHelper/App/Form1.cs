@@ -1418,6 +1418,10 @@ namespace zaltania.StandbyHelper.App
                 if (components != null)
                     components.Dispose();
 
+                // Mono's NotifyIcon(IContainer) does not join the container, so components.Dispose()
+                // leaves the tray icon to its finalizer, which fails once the display has gone.
+                notifyIcon1.Dispose();
+
                 if (_tracker != null)
                     _tracker.Dispose();
 
