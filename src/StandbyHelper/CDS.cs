@@ -10,7 +10,7 @@ namespace zaltania.StandbyHelper
         Test = 0x00000002,
         FullScreen = 0x00000004,
         Global = 0x00000008,
-        SetPrimary = 10,
-        VideoParameters = 20
+        SetPrimary = 0x00000010,
+        VideoParameters = 0x00000020
     }
 }

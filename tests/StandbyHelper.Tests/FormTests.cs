@@ -2,7 +2,9 @@ using System;
 using System.Collections;
 using System.Collections.Specialized;
 using System.Data;
+using System.IO;
 using System.Linq;
+using System.Threading;
 using System.Windows.Forms;
 using Xunit;
 using zaltania.SageTVLauncher;
@@ -186,6 +188,40 @@ namespace StandbyHelper.Tests
 
             Assert.Contains("normal " + id, Log(mark));
             Assert.DoesNotContain("verbose " + id, Log(mark));
+        }
+
+        [Fact]
+        public void A_log_writer_that_cannot_open_its_file_stops_the_queue_and_Flush_returns()
+        {
+            FailingLogger.Restart();
+            try
+            {
+                Thread.Sleep(500);
+                FileLogger.Log(FileLoggerLevel.Error, "lost");
+                Assert.Equal(0, FailingLogger.Queued);
+                Thread flush = new Thread(FileLogger.Flush) { IsBackground = true };
+                flush.Start();
+                Assert.True(flush.Join(5000));
+            }
+            finally
+            {
+                LogAt(FileLoggerLevel.Verbose);
+            }
+        }
+
+        /// <summary>
+        /// A FileLogger whose file lies in a folder that does not exist.
+        /// </summary>
+        private class FailingLogger : FileLogger
+        {
+            protected override string LogName { get { return Path.Combine("missing", "failing.log"); } }
+
+            public static int Queued { get { return ((FailingLogger)_instance)._logMe.Count; } }
+
+            public static void Restart()
+            {
+                _instance = new FailingLogger();
+            }
         }
     }
 }

@@ -105,19 +105,23 @@ namespace StandbyHelper.Tests
         {
             string withArgs = ResumeScript("argscmd");
             string withoutArgs = ResumeScript("plaincmd");
+            // Arguments with no resume command are not a command of their own.
+            string argsOnly = ResumeScript("argsonly");
             Start(s => s.Applications = new StringCollection
             {
                 "/opt/apps/shappone;" + withArgs + ";-a 1",
                 "/opt/apps/shapptwo;" + withoutArgs,
                 "/opt/apps/shappthree",
+                "/opt/apps/shappfour;;" + argsOnly,
             });
 
             DataTable grid = (DataTable)((DataGridView)Find("dgvApps")).DataSource;
             Assert.Equal(new[] { "/opt/apps/shappone", withArgs, "-a 1" }, grid.Rows[0].ItemArray);
             Assert.Equal(new[] { "/opt/apps/shapptwo", withoutArgs, "" }, grid.Rows[1].ItemArray);
             Assert.Equal(new[] { "/opt/apps/shappthree", "", "" }, grid.Rows[2].ItemArray);
+            Assert.Equal(new[] { "/opt/apps/shappfour", "", argsOnly }, grid.Rows[3].ItemArray);
 
-            Process[] apps = { Run("shappone"), Run("shapptwo"), Run("shappthree") };
+            Process[] apps = { Run("shappone"), Run("shapptwo"), Run("shappthree"), Run("shappfour") };
             PowerBroadcast(PBT_APMSUSPEND);
             Assert.All(apps, app => Assert.True(app.WaitForExit(10000)));
             PowerBroadcast(PBT_APMRESUMESUSPEND);

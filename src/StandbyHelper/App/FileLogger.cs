@@ -44,10 +44,12 @@ namespace zaltania.StandbyHelper.App
                 InheritanceFlags idf = InheritanceFlags.ContainerInherit | InheritanceFlags.ObjectInherit;
                 DirectorySecurity directorySecurity = new DirectorySecurity();
                 SecurityIdentifier securityIdentifier = new SecurityIdentifier(WellKnownSidType.WorldSid, null);
-                // The first rule covers the folder itself; the second is inherit-only, so files
-                // and subfolders created later give Everyone full control too.
-                directorySecurity.AddAccessRule(new FileSystemAccessRule(securityIdentifier, FileSystemRights.FullControl, InheritanceFlags.None, PropagationFlags.None, AccessControlType.Allow));
-                directorySecurity.AddAccessRule(new FileSystemAccessRule(securityIdentifier, FileSystemRights.FullControl, idf, PropagationFlags.InheritOnly, AccessControlType.Allow));
+                SecurityIdentifier creatorOwner = new SecurityIdentifier(WellKnownSidType.CreatorOwnerSid, null);
+                // The first rule lets everyone list the folder and add files to it; the second is
+                // inherit-only, so each file or subfolder created later gives full control to its
+                // creator alone.
+                directorySecurity.AddAccessRule(new FileSystemAccessRule(securityIdentifier, FileSystemRights.ReadAndExecute | FileSystemRights.CreateFiles, InheritanceFlags.None, PropagationFlags.None, AccessControlType.Allow));
+                directorySecurity.AddAccessRule(new FileSystemAccessRule(creatorOwner, FileSystemRights.FullControl, idf, PropagationFlags.InheritOnly, AccessControlType.Allow));
                 Directory.CreateDirectory(DirectoryPath, directorySecurity);
             }
         }
@@ -87,7 +89,8 @@ namespace zaltania.StandbyHelper.App
 
         public static void Log(FileLoggerLevel level, string message)
         {
-            if (_instance._logLevel != FileLoggerLevel.None)
+            // Nothing is queued once the writer thread has ended, so the queue cannot grow unread.
+            if (_instance._logLevel != FileLoggerLevel.None && _instance._logWriter.IsAlive)
             {
                 lock (_instance._logMe.SyncRoot)
                 {
@@ -100,8 +103,8 @@ namespace zaltania.StandbyHelper.App
         }
 
         /// <summary>
-        /// Polls every 100 ms until the queue is empty; the last dequeued message may still be
-        /// being written when this returns.
+        /// Polls every 100 ms until the queue is empty or the writer thread has ended; the last
+        /// dequeued message may still be being written when this returns.
         /// </summary>
         public static void Flush()
         {
@@ -110,7 +113,7 @@ namespace zaltania.StandbyHelper.App
                 Thread.Sleep(100);
                 lock (_instance._logMe.SyncRoot)
                 {
-                    if (_instance._logMe.Count == 0)
+                    if (_instance._logMe.Count == 0 || !_instance._logWriter.IsAlive)
                         break;
                 }
             }
@@ -170,7 +173,7 @@ namespace zaltania.StandbyHelper.App
             }
             catch (Exception e)
             {
-                // An exception ends the writer thread; nothing restarts it.
+                // An exception ends the writer thread; nothing restarts it, and Log stops queueing.
                 Console.WriteLine(e.Message);
             }
             finally

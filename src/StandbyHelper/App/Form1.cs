@@ -1281,13 +1281,16 @@ namespace zaltania.StandbyHelper.App
                     {
                         IntPtr mainWindow = IntPtr.Zero;
                         IntPtr childWindow = IntPtr.Zero;
-                        // Polls every 100 ms until the Screen Resolution window appears. This runs
-                        // on a thread-pool thread, queued from WndProc.
-                        while (mainWindow == IntPtr.Zero)
+                        // Polls every 100 ms, for up to 10 seconds, until the Screen Resolution
+                        // window appears. This runs on a thread-pool thread, queued from WndProc.
+                        for (int tries = 0; mainWindow == IntPtr.Zero && tries < 100; tries++)
                         {
                             Thread.Sleep(100);
                             mainWindow = NativeMethods.FindWindow("CabinetWClass", "Screen Resolution");
                         }
+
+                        if (mainWindow == IntPtr.Zero)
+                            return;
 
                         FileLogger.Log(FileLoggerLevel.Verbose, "Found CabinetWClass");
                         childWindow = FindWindowByName(mainWindow, IntPtr.Zero, "ShellTabWindowClass", "Screen Resolution");
@@ -1355,13 +1358,13 @@ namespace zaltania.StandbyHelper.App
         }
 
         /// <summary>
-        /// Polls every 100 ms and returns only once a matching window exists. An empty WindowName
-        /// matches any title.
+        /// Polls every 100 ms, for up to 10 seconds, for a matching window; IntPtr.Zero if none
+        /// appears. An empty WindowName matches any title.
         /// </summary>
         private IntPtr FindWindowByName(IntPtr parent, IntPtr sibling, string ClassName, string WindowName)
         {
             IntPtr retValue = IntPtr.Zero;
-            while (retValue == IntPtr.Zero)
+            for (int tries = 0; retValue == IntPtr.Zero && tries < 100; tries++)
             {
                 Thread.Sleep(100);
                 if (string.IsNullOrEmpty(WindowName))
@@ -1636,7 +1639,7 @@ namespace zaltania.StandbyHelper.App
                             {
                                 // Entries are stored as "standby;resume;args". Only the standby
                                 // path is required.
-                                string[] appParts = strApp.Split(new char[] { ';' }, StringSplitOptions.RemoveEmptyEntries);
+                                string[] appParts = strApp.Split(new char[] { ';' }, StringSplitOptions.None);
                                 FileLogger.Log(FileLoggerLevel.Normal, "App: {0} Name: {1}", appParts[0], Path.GetFileNameWithoutExtension(appParts[0]));
 
                                 Process[] processes = Process.GetProcessesByName(Path.GetFileNameWithoutExtension(appParts[0]));
@@ -1671,8 +1674,8 @@ namespace zaltania.StandbyHelper.App
 
                                         // Each resume command is queued once. If several entries
                                         // or instances share a command, the first one's arguments
-                                        // are kept.
-                                        if (appParts.Length > 1 && !_launchApps.ContainsKey(appParts[1]))
+                                        // are kept. An empty resume command queues nothing.
+                                        if (appParts.Length > 1 && appParts[1].Length > 0 && !_launchApps.ContainsKey(appParts[1]))
                                         {
                                             if (appParts.Length == 2)
                                                 _launchApps[appParts[1]] = string.Empty;
@@ -1844,7 +1847,7 @@ namespace zaltania.StandbyHelper.App
             {
                 foreach (string strApp in _mySett.Applications)
                 {
-                    string[] appParts = strApp.Split(new char[] { ';' }, StringSplitOptions.RemoveEmptyEntries);
+                    string[] appParts = strApp.Split(new char[] { ';' }, StringSplitOptions.None);
                     DataRow row = dt.NewRow();
                     row[0] = appParts[0];
 
