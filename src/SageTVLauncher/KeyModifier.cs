@@ -1,9 +1,3 @@
-using System.Net.Sockets;
-using System.Net.NetworkInformation;
-using System.Net.Security;
-using System.Security.Cryptography;
-using System.Security.Cryptography.X509Certificates;
-
 namespace zaltania.SageTVLauncher
 {
     /// <summary>

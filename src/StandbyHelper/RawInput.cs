@@ -1,5 +1,3 @@
-using System.Linq;
-
 namespace zaltania.StandbyHelper
 {
     // from http://download.microsoft.com/download/2/5/b/25b4c167-ad3c-4eef-bbdf-12a0f4b17356/HID_clients_supported_in_Windows.doc

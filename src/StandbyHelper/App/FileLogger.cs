@@ -1,12 +1,10 @@
 using System;
-using System.Collections.Generic;
 using System.Collections;
 using System.IO;
 using System.Diagnostics;
 using System.Threading;
 using System.Security.AccessControl;
 using System.Security.Principal;
-using System.Runtime.InteropServices;
 
 namespace zaltania.StandbyHelper.App
 {
