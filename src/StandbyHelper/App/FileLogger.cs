@@ -39,15 +39,15 @@ namespace zaltania.StandbyHelper.App
             // its own.
             if (!Directory.Exists(DirectoryPath))
             {
-                InheritanceFlags idf = InheritanceFlags.ContainerInherit | InheritanceFlags.ObjectInherit;
+                InheritanceFlags subfoldersAndFiles = InheritanceFlags.ContainerInherit | InheritanceFlags.ObjectInherit;
                 DirectorySecurity directorySecurity = new DirectorySecurity();
-                SecurityIdentifier securityIdentifier = new SecurityIdentifier(WellKnownSidType.WorldSid, null);
+                SecurityIdentifier everyone = new SecurityIdentifier(WellKnownSidType.WorldSid, null);
                 SecurityIdentifier creatorOwner = new SecurityIdentifier(WellKnownSidType.CreatorOwnerSid, null);
                 // The first rule lets everyone list the folder and add files to it; the second is
                 // inherit-only, so each file or subfolder created later gives full control to its
                 // creator alone.
-                directorySecurity.AddAccessRule(new FileSystemAccessRule(securityIdentifier, FileSystemRights.ReadAndExecute | FileSystemRights.CreateFiles, InheritanceFlags.None, PropagationFlags.None, AccessControlType.Allow));
-                directorySecurity.AddAccessRule(new FileSystemAccessRule(creatorOwner, FileSystemRights.FullControl, idf, PropagationFlags.InheritOnly, AccessControlType.Allow));
+                directorySecurity.AddAccessRule(new FileSystemAccessRule(everyone, FileSystemRights.ReadAndExecute | FileSystemRights.CreateFiles, InheritanceFlags.None, PropagationFlags.None, AccessControlType.Allow));
+                directorySecurity.AddAccessRule(new FileSystemAccessRule(creatorOwner, FileSystemRights.FullControl, subfoldersAndFiles, PropagationFlags.InheritOnly, AccessControlType.Allow));
                 Directory.CreateDirectory(DirectoryPath, directorySecurity);
             }
         }
@@ -61,7 +61,7 @@ namespace zaltania.StandbyHelper.App
             // or Reset cannot interleave with Enqueue and Set.
             _logMe = Queue.Synchronized(_wrappedQueue);
             _mrLogWait = new ManualResetEvent(true);
-            zaltania.StandbyHelper.App.Properties.Settings s = new zaltania.StandbyHelper.App.Properties.Settings();
+            Properties.Settings s = new Properties.Settings();
             // The saved setting replaces the field's default level.
             _logLevel = (FileLoggerLevel)s.FileLoggerLevel;
 
