@@ -759,7 +759,7 @@ namespace zaltania.StandbyHelper.App
             this.btnQuery.TabIndex = 28;
             this.btnQuery.Text = "Query";
             this.btnQuery.UseVisualStyleBackColor = true;
-            this.btnQuery.Click += new System.EventHandler(this.button1_Click_1);
+            this.btnQuery.Click += new System.EventHandler(this.btnQuery_Click);
             // 
             // txtSagePassword
             // 
@@ -2040,7 +2040,7 @@ namespace zaltania.StandbyHelper.App
             }
         }
 
-        private void button1_Click_1(object sender, EventArgs e)
+        private void btnQuery_Click(object sender, EventArgs e)
         {
             if (_mySett.MonitorSage)
                 txtIdleResults.Text = string.Format("CPU: {0} Disk: {1} Network: {2} Safe App: {3} Sage Idle: {4}", _usage.CPU, _usage.Disk, _usage.Network, IsSafeAppRunning, IsSageIdle);
